@@ -14,11 +14,11 @@ string line;
 while ((line = Console.ReadLine()) != null)
 {
     string[] words = line.Trim().Split(' ', 2);
-    float[] n = words.Length > 1 && words[0] != "server"
-        ? words[1].Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray()
-        : Array.Empty<float>();
     try
     {
+        float[] n = words.Length > 1 && words[0] != "server"
+            ? words[1].Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray()
+            : Array.Empty<float>();
         switch (words[0])
         {
             case "": break;

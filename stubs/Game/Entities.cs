@@ -97,7 +97,7 @@ namespace Unity.Entities
 
 namespace Unity.Collections
 {
-    public enum Allocator { Temp, TempJob, Persistent }
+    public enum Allocator { Temp }
 
     public struct NativeArray<T> : IDisposable where T : struct
     {

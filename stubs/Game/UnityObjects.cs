@@ -155,7 +155,6 @@ namespace UnityEngine
 
         public Transform parent => parentTransform;
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
