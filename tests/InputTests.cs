@@ -24,6 +24,18 @@ public class ClickServiceTests
     }
 
     [Fact]
+    public void AClickInsideOneFrameFiresAndTheNextClickStillWorks()
+    {
+        Host.Fresh();
+        Client.Server(Host.Request("Alice"));
+        Client.Server(Host.Request("Bob"));
+        Vector2 accept = Host.RectOf("Accept").center;
+        Client.Tap(accept.x, accept.y);
+        Host.ClickOn("Deny");
+        Assert.Equal(new[] { ".tt tpa Alice", ".tt tpd Bob" }, Client.Sent);
+    }
+
+    [Fact]
     public void ANonInteractableButtonHidesTheHit()
     {
         Host.Fresh();
@@ -72,6 +84,19 @@ public class DragServiceTests
         Client.Press(false);
         Assert.Contains(Client.Lines, l => l.Contains("drag ended"));
         Assert.Contains("X = -100", Host.ConfigText);
+    }
+
+    [Fact]
+    public void ATapOnTheHandleEndsTheDragInThatFrame()
+    {
+        Host.Fresh();
+        Client.Server(Host.Request("Alice"));
+        Rect before = Host.RectOf("STP_RequestPopup");
+        Vector2 header = Host.RectOf("Header").center;
+        Client.Tap(header.x, header.y);
+        Assert.False(DragService.Dragging);
+        Client.Drag(100f, 100f, 200f, 200f);
+        Assert.Equal(before, Host.RectOf("STP_RequestPopup"));
     }
 
     [Fact]

@@ -33,6 +33,7 @@ internal static class OnlinePlayerListService
     private static bool _responded;
     private static float _responseDeadline;
     private static bool _capturing;
+    private static bool _answered;
 
     /// <summary>Ждём ответ клиента на запрос списка онлайна.</summary>
     public static bool AwaitingList { get; private set; }
@@ -56,6 +57,7 @@ internal static class OnlinePlayerListService
         _responseDeadline = Time.realtimeSinceStartup + BASE_WINDOW;
         AwaitingList = true;
         _capturing = false;
+        _answered = false;
         IsDirty = true;
     }
 
@@ -66,8 +68,12 @@ internal static class OnlinePlayerListService
 
         if (Time.realtimeSinceStartup >= _responseDeadline)
         {
-            ServerPlayers.Clear();
-            ServerPlayers.AddRange(_pending);
+            // Без заголовка ответа в этом окне прошлый принятый список остаётся.
+            if (_answered)
+            {
+                ServerPlayers.Clear();
+                ServerPlayers.AddRange(_pending);
+            }
             _pending.Clear();
             _capturing = false;
             AwaitingList = false;
@@ -93,6 +99,7 @@ internal static class OnlinePlayerListService
         {
             _capturing = true;
             _responded = true;
+            _answered = true;
             _responseDeadline = Time.realtimeSinceStartup + EXTEND_EACH;
             IsDirty = true;
             return true;

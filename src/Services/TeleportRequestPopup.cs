@@ -539,9 +539,10 @@ namespace FAiTP.Services
         {
             var rect = parent.rect;
             float halfW = 160f;
-            float halfH = _windowRect.sizeDelta.y * 0.5f;
+            float height = _windowRect.sizeDelta.y;
             pos.x = Mathf.Clamp(pos.x, rect.xMin + halfW, rect.xMax - halfW);
-            pos.y = Mathf.Clamp(pos.y, rect.yMin + halfH, rect.yMax - halfH);
+            // Опорная точка окна — его верх: вся высота остаётся над нижним краем.
+            pos.y = Mathf.Clamp(pos.y, rect.yMin + height, rect.yMax);
             return pos;
         }
 
@@ -698,9 +699,9 @@ namespace FAiTP.Services
             if (_canvas == null) return pos;
             var rect = ((RectTransform)_canvas.transform).rect;
             float halfW = 160f;
-            float halfH = 19f;
+            float height = 38f;
             pos.x = Mathf.Clamp(pos.x, rect.xMin + halfW, rect.xMax - halfW);
-            pos.y = Mathf.Clamp(pos.y, rect.yMin + halfH, rect.yMax - halfH);
+            pos.y = Mathf.Clamp(pos.y, rect.yMin + height, rect.yMax);
             return pos;
         }
 

@@ -126,7 +126,16 @@ namespace FAiTP.Utilities
             // Runs after the release block, so a release and a new down edge in the same frame are
             // both handled in that order.
             if (_pressed == null && Input.GetMouseButtonDown(0))
+            {
                 _pressed = HitTest();
+                // A press already released within this same frame is released here as well.
+                if (_pressed != null && !Input.GetMouseButton(0))
+                {
+                    Target release = _pressed;
+                    _pressed = null;
+                    Invoke(release);
+                }
+            }
 
             float now = Time.realtimeSinceStartup;
             if (now < _nextHoverCheck) return;

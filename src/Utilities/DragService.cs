@@ -68,7 +68,8 @@ namespace FAiTP.Utilities
                 // Invoked only on the starting frame, after the drag state is set, so began
                 // already sees Dragging as true.
                 if (began != null) began();
-                return;
+                // A press already released within this same frame goes on to the release below.
+                if (Input.GetMouseButton(0)) return;
             }
 
             // Recomputed each frame because the window can lose or change its parent mid-drag;

@@ -1,5 +1,5 @@
 // Stand-in for the game client in a console: loads the plug-in and runs the commands typed or piped in.
-// join | leave | server <text> | click <x> <y> | drag <x1> <y1> <x2> <y2> | wait <seconds> | ui | quit
+// join | leave | server <text> | click <x> <y> | tap <x> <y> | drag <x1> <y1> <x2> <y2> | wait <seconds> | ui | quit
 using System;
 using System.Globalization;
 using System.IO;
@@ -26,11 +26,12 @@ while ((line = Console.ReadLine()) != null)
             case "leave": client.Leave(); break;
             case "server": client.Server(words.Length > 1 ? words[1] : string.Empty); break;
             case "click": client.Click(n[0], n[1]); break;
+            case "tap": client.Tap(n[0], n[1]); break;
             case "drag": client.Drag(n[0], n[1], n[2], n[3]); break;
             case "wait": client.Wait(n[0]); break;
             case "ui": Console.Write(client.DumpUi()); break;
             case "quit": return;
-            default: Console.WriteLine("commands: join, leave, server <text>, click <x> <y>, drag <x1> <y1> <x2> <y2>, wait <seconds>, ui, quit"); break;
+            default: Console.WriteLine("commands: join, leave, server <text>, click <x> <y>, tap <x> <y>, drag <x1> <y1> <x2> <y2>, wait <seconds>, ui, quit"); break;
         }
     }
     catch (Exception ex) when (ex is IndexOutOfRangeException or FormatException or InvalidOperationException)

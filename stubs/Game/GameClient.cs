@@ -26,7 +26,7 @@ public sealed class GameClient
 
     private readonly string _folder;
     private double _clock;
-    private bool _held;
+    private bool _held, _tapped;
 
     /// <summary>Every log line and every "sent: ..." line, in order.</summary>
     public readonly List<string> Lines = new();
@@ -107,6 +107,14 @@ public sealed class GameClient
         Frame();
     }
 
+    /// <summary>A press and its release inside one long frame: that frame has both edges.</summary>
+    public void Tap(float x, float y)
+    {
+        Input.mousePosition = new Vector3(x, y, 0f);
+        _tapped = true;
+        Frame();
+    }
+
     public void Wait(float seconds)
     {
         for (int i = (int)Math.Ceiling(seconds / FrameTime - 0.001); i > 0; i--) Frame();
@@ -116,8 +124,10 @@ public sealed class GameClient
     {
         _clock += FrameTime;
         Time.realtimeSinceStartup = (float)_clock;
-        Input.wasHeld = Input.held;
+        Input.down = _tapped || _held && !Input.held;
+        Input.up = _tapped || !_held && Input.held;
         Input.held = _held;
+        _tapped = false;
         MonoBehaviour.RunFrame();
         World world = ClientWorld;
         if (world == null) return;
