@@ -27,20 +27,16 @@ namespace FAiTP
 
         public static T Read<T>(this Entity entity) where T : struct
         {
-            EntityManager entityManager = EntityManager;
-            T component = default(T);
             // A missing component yields default(T), which looks the same as a zeroed component;
             // call Has first when the difference matters.
-            if (!entityManager.TryGetComponentData<T>(entity, out component))
+            if (!EntityManager.TryGetComponentData<T>(entity, out T component))
                 return default(T);
             return component;
         }
 
         public static NetworkId GetNetworkId(this Entity entity)
         {
-            EntityManager entityManager = EntityManager;
-            NetworkId networkId = default(NetworkId);
-            if (entityManager.TryGetComponentData<NetworkId>(entity, out networkId))
+            if (EntityManager.TryGetComponentData<NetworkId>(entity, out NetworkId networkId))
                 return networkId;
             // Entities without a NetworkId component return NetworkId.Empty.
             return NetworkId.Empty;

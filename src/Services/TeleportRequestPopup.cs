@@ -205,12 +205,12 @@ namespace FAiTP.Services
             var pinGo = MakeChild("PinBtn", header.transform);
             _pinGraphic = pinGo.AddComponent<Image>();
             UiSkin.ApplySmall((Image)_pinGraphic);
-            ThemeBinder.Bind((Image)_pinGraphic, () => _pinned ? PinOnBg : PinOffBg);
+            ThemeBinder.Bind(_pinGraphic, () => _pinned ? PinOnBg : PinOffBg);
             Frac(pinGo, 0.72f, 0.12f, 0.90f, 0.88f, pl: 2f, pr: 2f, pb: 2f, pt: 2f);
 
             var pinTxtGo = MakeChild("PinTxt", pinGo.transform);
             _pinLabel = pinTxtGo.AddComponent<TextMeshProUGUI>();
-            ThemeBinder.Bind((Graphic)_pinLabel, () => _pinned ? TextPrimary : TextMuted);
+            ThemeBinder.Bind(_pinLabel, () => _pinned ? TextPrimary : TextMuted);
             _pinLabel.fontSize = 9f;
             _pinLabel.alignment = TextAlignmentOptions.Center;
             _pinLabel.enableWordWrapping = false;

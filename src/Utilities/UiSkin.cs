@@ -96,10 +96,8 @@ internal static class UiSkin
         img.sprite = sprite;
         img.type = Image.Type.Simple;   // спрайт построен под точный размер окна
         img.raycastTarget = false;
-        // The lambda captures a fixed 0.65 alpha, while the neon colour is read again on every
-        // theme change.
-        var alpha = AccentAlpha;
-        ThemeBinder.Bind(img, () => { var n = Neon; return new Color(n.r, n.g, n.b, alpha); });
+        // The alpha stays a fixed 0.65, while the neon colour is read again on every theme change.
+        ThemeBinder.Bind(img, () => { var n = Neon; return new Color(n.r, n.g, n.b, AccentAlpha); });
     }
 
     /// <summary>Альфа неоновой обводки окна.</summary>
