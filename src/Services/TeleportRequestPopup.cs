@@ -70,7 +70,7 @@ namespace FAiTP.Services
         static RectTransform _windowRect;
         static Image _frame;
         static RectTransform _headerRect;
-        static GameObject _headerBg;
+        static GameObject _dragHandle;
         static RectTransform _rowsRoot;        // корень списка строк запросов
         static TextMeshProUGUI _queueLabel;    // «+N ещё»
         static TextMeshProUGUI _pinLabel;
@@ -132,7 +132,7 @@ namespace FAiTP.Services
             _window = null;
             _windowRect = null;
             _headerRect = null;
-            _headerBg = null;
+            _dragHandle = null;
             _rowsRoot = null;
             _queueLabel = null;
             _pinLabel = null;
@@ -186,10 +186,10 @@ namespace FAiTP.Services
             header.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
             _headerRect = header.GetComponent<RectTransform>();
 
-            _headerBg = MakeChild("DragHandle", header.transform);
-            var bg = _headerBg.AddComponent<Image>();
+            _dragHandle = MakeChild("DragHandle", header.transform);
+            var bg = _dragHandle.AddComponent<Image>();
             bg.color = new Color(0f, 0f, 0f, 0.01f);
-            FillParent(_headerBg);
+            FillParent(_dragHandle);
 
             var titleGo = MakeChild("Title", header.transform);
             var title = titleGo.AddComponent<TextMeshProUGUI>();
@@ -428,10 +428,10 @@ namespace FAiTP.Services
         private static void UpdateDragState()
         {
             // Пин = игрок отключил перетаскивание (позиция не меняется случайно).
-            if (_pinned || _headerBg == null || _windowRect == null || _canvas == null) return;
+            if (_pinned || _dragHandle == null || _windowRect == null || _canvas == null) return;
             var canvasRect = _canvas.GetComponent<RectTransform>();
             if (canvasRect == null) return;
-            DragService.Tick(_windowRect, _headerBg.transform,
+            DragService.Tick(_windowRect, _dragHandle.transform,
                 pos => ClampToScreen(canvasRect, pos),
                 OnDragFinished, canvasRect, OnDragStarted);
         }
@@ -725,7 +725,7 @@ namespace FAiTP.Services
             _window = null;
             _windowRect = null;
             _headerRect = null;
-            _headerBg = null;
+            _dragHandle = null;
             _rowsRoot = null;
             _queueLabel = null;
             _pinLabel = null;

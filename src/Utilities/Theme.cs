@@ -106,9 +106,9 @@ internal sealed class Theme
         {
             // Blends 90 % of the way to the accent: white with the vanilla accent gives about
             // (0.865, 0.181, 0.199). Alpha is restored afterwards because Lerp also blends alpha.
-            var cand = Color.Lerp(reference, _accentOverride.Value, 0.9f);
-            cand.a = reference.a;
-            return cand;
+            var tinted = Color.Lerp(reference, _accentOverride.Value, 0.9f);
+            tinted.a = reference.a;
+            return tinted;
         }
         return Map(reference);
     }

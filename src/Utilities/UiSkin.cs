@@ -228,10 +228,10 @@ internal static class UiSkin
                 var py = y + 0.5f - cy;
                 // Uses the window's own half extents, so the outline fits this exact size. This is
                 // why each size gets its own sprite and it is shown unsliced.
-                var samd = RoundedSdf(px, py, cx, cy, CORNER, CORNER);
-                var outer = Mathf.Clamp01(0.5f - samd);
+                var distance = RoundedSdf(px, py, cx, cy, CORNER, CORNER);
+                var outer = Mathf.Clamp01(0.5f - distance);
                 // Затухание внутрь от края по smoothstep.
-                var t = Mathf.Clamp01(-samd / STROKE_THICKNESS);
+                var t = Mathf.Clamp01(-distance / STROKE_THICKNESS);
                 t = t * t * (3f - 2f * t);
                 // Alpha is edge coverage times an inward fade. At the edge it is 0.5 × 1 = 0.5; 2
                 // px inside, t = 0.5 smooths to 0.5, so alpha is 0.5; from 4 px inward alpha is 0.
